@@ -1,0 +1,6 @@
+namespace Albetor.Autoriza {
+    
+    
+    /// <remarks/>
+    public delegate void nfeAutorizacaoLoteCompletedEventHandler(object sender, nfeAutorizacaoLoteCompletedEventArgs args);
+}

@@ -1,0 +1,6 @@
+namespace Albetor.Autoriza {
+    
+    
+    /// <remarks/>
+    public delegate void nfeAutorizacaoLoteZipCompletedEventHandler(object sender, nfeAutorizacaoLoteZipCompletedEventArgs args);
+}

@@ -1,0 +1,6 @@
+namespace Albetor.ConsutaDPEC {
+    
+    
+    /// <remarks/>
+    public delegate void sceConsultaDPECCompletedEventHandler(object sender, sceConsultaDPECCompletedEventArgs args);
+}

@@ -1,0 +1,6 @@
+namespace Albetor.Cte.CadConsulta {
+    
+    
+    /// <remarks/>
+    public delegate void consultaCadastroCompletedEventHandler(object sender, consultaCadastroCompletedEventArgs args);
+}

@@ -1,0 +1,6 @@
+namespace Albetor.Cte.Consulta {
+    
+    
+    /// <remarks/>
+    public delegate void cteConsultaCTCompletedEventHandler(object sender, cteConsultaCTCompletedEventArgs args);
+}

@@ -1,0 +1,6 @@
+namespace Albetor.Cte.CteRecepcaoEvento {
+    
+    
+    /// <remarks/>
+    public delegate void cteRecepcaoEventoCompletedEventHandler(object sender, cteRecepcaoEventoCompletedEventArgs args);
+}

@@ -1,0 +1,6 @@
+namespace Albetor.Cte.Inutilizacao {
+    
+    
+    /// <remarks/>
+    public delegate void cteInutilizacaoCTCompletedEventHandler(object sender, cteInutilizacaoCTCompletedEventArgs args);
+}

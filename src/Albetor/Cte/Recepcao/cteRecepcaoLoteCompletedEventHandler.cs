@@ -1,0 +1,6 @@
+namespace Albetor.Cte.Recepcao {
+    
+    
+    /// <remarks/>
+    public delegate void cteRecepcaoLoteCompletedEventHandler(object sender, cteRecepcaoLoteCompletedEventArgs args);
+}

@@ -1,0 +1,6 @@
+namespace Albetor.Cte.RetRecepcao {
+    
+    
+    /// <remarks/>
+    public delegate void cteRetRecepcaoCompletedEventHandler(object sender, cteRetRecepcaoCompletedEventArgs args);
+}

@@ -1,0 +1,6 @@
+namespace Albetor.Cte.StatusServico {
+    
+    
+    /// <remarks/>
+    public delegate void cteStatusServicoCTCompletedEventHandler(object sender, cteStatusServicoCTCompletedEventArgs args);
+}

@@ -1,0 +1,10 @@
+namespace Albetor.Cte4.Recepcao {
+    using System.Web.Services;
+    using System.Web.Services.Protocols;
+    using System.Xml.Serialization;
+    
+    
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("wsdl", "4.8.3761.0")]
+    public delegate void cteRecepcaoCompletedEventHandler(object sender, cteRecepcaoCompletedEventArgs e);
+}

@@ -1,0 +1,6 @@
+namespace Albetor.Inutilizacao {
+    
+    
+    /// <remarks/>
+    public delegate void nfeInutilizacaoNF2CompletedEventHandler(object sender, nfeInutilizacaoNF2CompletedEventArgs args);
+}

@@ -1,0 +1,6 @@
+namespace Albetor.LicencaService {
+    
+    
+    /// <remarks/>
+    public delegate void GetXmlCompletedEventHandler(object sender, GetXmlCompletedEventArgs args);
+}

@@ -1,0 +1,6 @@
+namespace Albetor.Recepcao {
+    
+    
+    /// <remarks/>
+    public delegate void nfeRecepcaoLote2CompletedEventHandler(object sender, nfeRecepcaoLote2CompletedEventArgs args);
+}

@@ -1,0 +1,6 @@
+namespace Albetor.RecepcaoDPEC {
+    
+    
+    /// <remarks/>
+    public delegate void sceRecepcaoDPECCompletedEventHandler(object sender, sceRecepcaoDPECCompletedEventArgs args);
+}

@@ -1,0 +1,6 @@
+namespace Albetor.RecepcaoEvento {
+    
+    
+    /// <remarks/>
+    public delegate void nfeRecepcaoEventoCompletedEventHandler(object sender, nfeRecepcaoEventoCompletedEventArgs args);
+}

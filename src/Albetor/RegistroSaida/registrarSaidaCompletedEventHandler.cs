@@ -1,0 +1,6 @@
+namespace Albetor.RegistroSaida {
+    
+    
+    /// <remarks/>
+    public delegate void registrarSaidaCompletedEventHandler(object sender, registrarSaidaCompletedEventArgs args);
+}

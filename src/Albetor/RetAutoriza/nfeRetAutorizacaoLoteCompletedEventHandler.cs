@@ -1,0 +1,6 @@
+namespace Albetor.RetAutoriza {
+    
+    
+    /// <remarks/>
+    public delegate void nfeRetAutorizacaoLoteCompletedEventHandler(object sender, nfeRetAutorizacaoLoteCompletedEventArgs args);
+}

@@ -1,0 +1,6 @@
+namespace Albetor.SoapClient.MDFe.ConsNaoEnc {
+    
+    
+    /// <remarks/>
+    public delegate void mdfeConsNaoEncCompletedEventHandler(object sender, mdfeConsNaoEncCompletedEventArgs args);
+}

@@ -1,0 +1,6 @@
+namespace Albetor.SoapClient.MDFe.RecepcaoEvento {
+    
+    
+    /// <remarks/>
+    public delegate void mdfeRecepcaoEventoCompletedEventHandler(object sender, mdfeRecepcaoEventoCompletedEventArgs args);
+}

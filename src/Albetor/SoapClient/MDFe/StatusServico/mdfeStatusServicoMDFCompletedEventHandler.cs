@@ -1,0 +1,6 @@
+namespace Albetor.SoapClient.MDFe.StatusServico {
+    
+    
+    /// <remarks/>
+    public delegate void mdfeStatusServicoMDFCompletedEventHandler(object sender, mdfeStatusServicoMDFCompletedEventArgs args);
+}

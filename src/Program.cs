@@ -56,7 +56,6 @@ builder.Services.AddCors(o => o.AddDefaultPolicy(p => p
     .WithExposedHeaders("Content-Disposition")));
 
 var app = builder.Build();
-app.UseCors();
 app.UseSwagger();
 app.UseSwaggerUI(c =>
 {
@@ -81,6 +80,7 @@ app.Use(async (ctx, next) =>
     }
     await next();
 });
+app.UseCors();
 
 // Interface local servida pelo proprio agente.
 app.MapGet("/", () => UiFiles.Get("index.html", "text/html; charset=utf-8"));

@@ -112,6 +112,7 @@ namespace iText.Signatures
             var cadeia = chain.Select(c => ((X509CertificateBC)c).Certificado).ToArray();
             var ap = _stamper.SignatureAppearance;
             ap.SetCrypto(null, cadeia, null, PdfSignatureAppearance.SelfSigned);
+            ap.Acro6Layers = true;
             ap.CertificationLevel = _certificacao;
             ap.Reason = _motivo;
             ap.Location = _local;
@@ -137,7 +138,11 @@ namespace iText.Signatures
             ap.PreClose(reservas);
 
             using var intervalos = new MemoryStream();
-            ap.RangeStream.CopyTo(intervalos);
+            var faixa = ap.RangeStream;
+            var buffer = new byte[8192];
+            int lidos;
+            while ((lidos = faixa.Read(buffer, 0, buffer.Length)) > 0)
+                intervalos.Write(buffer, 0, lidos);
             var cms = Cms(intervalos.ToArray(), externalSignature, cadeia, signaturePolicy);
             if (cms.Length > estimatedSize)
                 throw new IOException("Not enough space");

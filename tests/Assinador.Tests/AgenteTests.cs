@@ -4,10 +4,10 @@ using System.Text.Json;
 
 namespace Assinador.Tests;
 
-[Collection("agente")]
-public class AgenteTests(AgenteFixture agente)
+[Collection("ambiente")]
+public class AgenteTests(Ambiente ambiente)
 {
-    private readonly HttpClient _http = agente.Http;
+    private readonly HttpClient _http = ambiente.Http;
 
     [Theory]
     [InlineData("/", "text/html", "/app.js")]

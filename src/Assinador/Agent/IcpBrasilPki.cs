@@ -138,7 +138,8 @@ public static class IcpBrasilPki
             try
             {
                 var res = new PkixCertPathBuilder().Build(pars);
-                caminho = res.CertPath.Certificates.Cast<X509Certificate>().ToList();
+                // O CertPath do PKIX nao traz a ancora: a raiz entra no fim da cadeia.
+                caminho = res.CertPath.Certificates.Cast<X509Certificate>().Append(res.TrustAnchor.TrustedCert).ToList();
             }
             catch (Exception ex)
             {

@@ -1,0 +1,75 @@
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
+
+namespace Assinador.Tests;
+
+/// <summary>
+/// HOME, pasta de dados e pasta de ACs proprias dos testes: o substituto do ITI cria ali a
+/// hierarquia de teste e poe o titular no CurrentUser\My desse HOME; o agente (src/Program.cs)
+/// sobe em http://127.0.0.1:8765 com http_proxy apontando para o substituto. O repositorio de
+/// certificados do usuario nao e tocado.
+/// </summary>
+public sealed class Ambiente : IAsyncLifetime
+{
+    public const string Url = "http://127.0.0.1:8765";
+    public readonly string Home = Directory.CreateTempSubdirectory("assinador-testes-").FullName;
+    public string PastaIcp => Path.Combine(Home, "icp");
+    public readonly HttpClient Http = new(new HttpClientHandler { UseProxy = false }) { BaseAddress = new Uri(Url) };
+    private readonly string _homeOriginal = Environment.GetEnvironmentVariable("HOME");
+    private readonly List<Process> _processos = new();
+
+    public async Task InitializeAsync()
+    {
+        // Os testes emitem certificados extras no mesmo repositorio que o agente le.
+        Environment.SetEnvironmentVariable("HOME", Home);
+        var portaIcp = PortaLivre();
+        var icp = Iniciar(Programas.Saida("stubs/IcpBrasil", "net10.0", "IcpBrasilTeste.dll"),
+            $"--pasta \"{PastaIcp}\" --porta {portaIcp}", new());
+        await Programas.EsperarHttp(Http, $"http://127.0.0.1:{portaIcp}/hashsha512.txt", icp);
+
+        // Com a pasta de dados inexistente, GetFolderPath devolve "" e o cache iria para o diretorio atual.
+        var dados = Directory.CreateDirectory(Path.Combine(Home, "dados")).FullName;
+        using (var ocupada = new TcpClient())
+        {
+            if (ocupada.ConnectAsync(IPAddress.Loopback, 8765).Wait(500)) throw new InvalidOperationException("porta 8765 ja ocupada");
+        }
+        var agente = Iniciar(Programas.Saida("src", "net10.0", "Assinador.dll"), "", new()
+        {
+            ["XDG_DATA_HOME"] = dados,
+            ["http_proxy"] = $"http://127.0.0.1:{portaIcp}",
+        });
+        await Programas.EsperarHttp(Http, "/api/status", agente);
+    }
+
+    public Task DisposeAsync()
+    {
+        _processos.ForEach(Programas.Encerrar);
+        Http.Dispose();
+        Environment.SetEnvironmentVariable("HOME", _homeOriginal);
+        Directory.Delete(Home, true);
+        return Task.CompletedTask;
+    }
+
+    private Process Iniciar(string dll, string argumentos, Dictionary<string, string> ambiente)
+    {
+        ambiente["HOME"] = Home;
+        var p = Programas.Iniciar("dotnet", $"\"{dll}\" {argumentos}", ambiente);
+        _processos.Add(p);
+        return p;
+    }
+
+    public static int PortaLivre()
+    {
+        var l = new TcpListener(IPAddress.Loopback, 0);
+        l.Start();
+        var porta = ((IPEndPoint)l.LocalEndpoint).Port;
+        l.Stop();
+        return porta;
+    }
+}
+
+[CollectionDefinition("ambiente")]
+public sealed class AmbienteColecao : ICollectionFixture<Ambiente>
+{
+}

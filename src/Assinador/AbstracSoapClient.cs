@@ -1,10 +1,6 @@
 using System;
 using System.IO.Compression;
 using System.Xml;
-using Assinador.Recepcao;
-using Assinador.Consulta;
-using Assinador.Recepcao4;
-using Assinador.consulta4;
 using System.Web.Services;
 using System.Xml.Serialization;
 using System.Web.Services.Protocols;

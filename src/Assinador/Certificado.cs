@@ -1,4 +1,3 @@
-using NFe.Servicos.NFeRecepcao3;
 using System;
 using System.Collections.Generic;
 using System.Net.Security;

@@ -1,3 +1,4 @@
+using System;
 using System.Xml;
 using System.Net;
 using System.Security.Cryptography.X509Certificates;
@@ -27,8 +28,8 @@ namespace Assinador
             XmlDocument d = new XmlDocument() { PreserveWhitespace = false };
             d.LoadXml(dados.xml);
 
-            int a = dados.tipoEmissao;
-            int b = dados.codigoFiscal;
+            int a = Convert.ToInt32(dados.tipoEmissao);
+            int b = Convert.ToInt32(dados.codigoFiscal);
 
             return new SoapClient4NFe(dados);
         }

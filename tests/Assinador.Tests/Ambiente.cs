@@ -7,8 +7,9 @@ namespace Assinador.Tests;
 /// <summary>
 /// HOME, pasta de dados e pasta de ACs proprias dos testes: o substituto do ITI cria ali a
 /// hierarquia de teste e poe o titular no CurrentUser\My desse HOME; o agente (src/Program.cs)
-/// sobe em http://127.0.0.1:8765 com http_proxy apontando para o substituto. O repositorio de
-/// certificados do usuario nao e tocado.
+/// sobe em http://127.0.0.1:8765 com http_proxy apontando para o substituto. O titular entra
+/// tambem no repositorio do Mono (certmgr) e o agente fiscal sobe com mono em
+/// http://localhost:8766. O repositorio de certificados do usuario nao e tocado.
 /// </summary>
 public sealed class Ambiente : IAsyncLifetime
 {
@@ -16,11 +17,22 @@ public sealed class Ambiente : IAsyncLifetime
     public readonly string Home = Directory.CreateTempSubdirectory("assinador-testes-").FullName;
     public string PastaIcp => Path.Combine(Home, "icp");
     public readonly HttpClient Http = new(new HttpClientHandler { UseProxy = false }) { BaseAddress = new Uri(Url) };
+    public readonly HttpClient Fiscal = new(new HttpClientHandler { UseProxy = false }) { BaseAddress = new Uri("http://localhost:8766") };
     private readonly string _homeOriginal = Environment.GetEnvironmentVariable("HOME");
     private readonly List<Process> _processos = new();
 
     public async Task InitializeAsync()
     {
+        foreach (var porta in new[] { 8765, 8766 })
+        {
+            try
+            {
+                using var ocupada = new TcpClient();
+                ocupada.Connect(IPAddress.Loopback, porta);
+                throw new InvalidOperationException($"porta {porta} ja ocupada");
+            }
+            catch (SocketException) { }
+        }
         // Os testes emitem certificados extras no mesmo repositorio que o agente le.
         Environment.SetEnvironmentVariable("HOME", Home);
         var portaIcp = PortaLivre();
@@ -30,22 +42,33 @@ public sealed class Ambiente : IAsyncLifetime
 
         // Com a pasta de dados inexistente, GetFolderPath devolve "" e o cache iria para o diretorio atual.
         var dados = Directory.CreateDirectory(Path.Combine(Home, "dados")).FullName;
-        using (var ocupada = new TcpClient())
-        {
-            if (ocupada.ConnectAsync(IPAddress.Loopback, 8765).Wait(500)) throw new InvalidOperationException("porta 8765 ja ocupada");
-        }
         var agente = Iniciar(Programas.Saida("src", "net10.0", "Assinador.dll"), "", new()
         {
             ["XDG_DATA_HOME"] = dados,
             ["http_proxy"] = $"http://127.0.0.1:{portaIcp}",
         });
         await Programas.EsperarHttp(Http, "/api/status", agente);
+
+        var titular = Path.Combine(PastaIcp, "titular");
+        Executar("certmgr", $"-add -c My \"{titular}/titular.cer\"");
+        Executar("certmgr", $"-importKey -c -p 1234 My \"{titular}/titular.pfx\"");
+        var fiscal = Programas.Iniciar("mono", $"\"{Programas.Saida("src/Assinador", "net48", "Assinador.exe")}\"", new() { ["HOME"] = Home });
+        _processos.Add(fiscal);
+        await Programas.EsperarHttp(Fiscal, "/listar", fiscal);
+    }
+
+    private void Executar(string programa, string argumentos)
+    {
+        using var p = Programas.Iniciar(programa, argumentos, new() { ["HOME"] = Home });
+        p.WaitForExit();
+        if (p.ExitCode != 0) throw new InvalidOperationException($"{programa} {argumentos} saiu com {p.ExitCode}");
     }
 
     public Task DisposeAsync()
     {
         _processos.ForEach(Programas.Encerrar);
         Http.Dispose();
+        Fiscal.Dispose();
         Environment.SetEnvironmentVariable("HOME", _homeOriginal);
         Directory.Delete(Home, true);
         return Task.CompletedTask;

@@ -1,0 +1,30 @@
+#pragma warning disable 1591
+
+namespace Albetor.Inutilizacao4 {
+    using System.Web.Services;
+    using System.Web.Services.Protocols;
+    using System.Xml.Serialization;
+    
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("wsdl", "0.0.0.0")]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Web.Services.WebServiceBindingAttribute(Name="NFeInutilizacao4Soap12", Namespace="http://www.portalfiscal.inf.br/nfe/wsdl/NFeInutilizacao4")]
+    public class NFeInutilizacao4 : System.Web.Services.Protocols.SoapHttpClientProtocol {
+        
+        public NFeInutilizacao4(string sUrl) {
+            this.SoapVersion = System.Web.Services.Protocols.SoapProtocolVersion.Soap12;
+            this.Url = sUrl;
+        }
+        
+        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.portalfiscal.inf.br/nfe/wsdl/NFeInutilizacao4/nfeInutilizacaoNF", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Bare)]
+        [return: System.Xml.Serialization.XmlElementAttribute("nfeResultMsg", Namespace="http://www.portalfiscal.inf.br/nfe/wsdl/NFeInutilizacao4")]
+        public System.Xml.XmlNode nfeInutilizacaoNF([System.Xml.Serialization.XmlElementAttribute(Namespace="http://www.portalfiscal.inf.br/nfe/wsdl/NFeInutilizacao4")] System.Xml.XmlNode nfeDadosMsg) {
+            object[] results = this.Invoke("nfeInutilizacaoNF", new object[] {
+                        nfeDadosMsg});
+            return ((System.Xml.XmlNode)(results[0]));
+        }
+    }
+}
+
+#pragma warning restore 1591

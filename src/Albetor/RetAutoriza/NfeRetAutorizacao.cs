@@ -1,0 +1,42 @@
+#pragma warning disable 1591
+
+namespace Albetor.RetAutoriza {
+    using System.Web.Services;
+    using System.Web.Services.Protocols;
+    using System.Xml.Serialization;
+    
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("wsdl", "0.0.0.0")]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Web.Services.WebServiceBindingAttribute(Name="NfeRetAutorizacaoSoap12", Namespace="http://www.portalfiscal.inf.br/nfe/wsdl/NfeRetAutorizacao")]
+    public class NfeRetAutorizacao : System.Web.Services.Protocols.SoapHttpClientProtocol {
+        
+        public nfeCabecMsg nfeCabecMsgValue;
+        
+        public NfeRetAutorizacao(string sUrl) {
+            this.SoapVersion = System.Web.Services.Protocols.SoapProtocolVersion.Soap12;
+            this.Url = sUrl;
+        }
+        
+        [System.Web.Services.Protocols.SoapHeaderAttribute("nfeCabecMsgValue")]
+        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.portalfiscal.inf.br/nfe/wsdl/NfeRetAutorizacao/nfeRetAutorizacaoLote", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Bare)]
+        [return: System.Xml.Serialization.XmlElementAttribute("nfeRetAutorizacaoLoteResult", Namespace="http://www.portalfiscal.inf.br/nfe/wsdl/NfeRetAutorizacao")]
+        public System.Xml.XmlNode nfeRetAutorizacaoLote([System.Xml.Serialization.XmlElementAttribute(Namespace="http://www.portalfiscal.inf.br/nfe/wsdl/NfeRetAutorizacao")] System.Xml.XmlNode nfeDadosMsg) {
+            object[] results = this.Invoke("nfeRetAutorizacaoLote", new object[] {
+                        nfeDadosMsg});
+            return ((System.Xml.XmlNode)(results[0]));
+        }
+    }
+    
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.portalfiscal.inf.br/nfe/wsdl/NfeRetAutorizacao")]
+    [System.Xml.Serialization.XmlRootAttribute("nfeCabecMsg", Namespace="http://www.portalfiscal.inf.br/nfe/wsdl/NfeRetAutorizacao", IsNullable=false)]
+    public class nfeCabecMsg : System.Web.Services.Protocols.SoapHeader {
+        
+        public string cUF;
+        
+        public string versaoDados;
+    }
+}
+
+#pragma warning restore 1591

@@ -9,13 +9,14 @@ namespace Assinador.Tests;
 /// hierarquia de teste e poe o titular no CurrentUser\My desse HOME; o agente (src/Program.cs)
 /// sobe em http://127.0.0.1:8765 com http_proxy apontando para o substituto. O titular entra
 /// tambem no repositorio do Mono (certmgr) e o agente fiscal sobe com mono em
-/// http://localhost:8766. O repositorio de certificados do usuario nao e tocado.
+/// http://localhost:8766, falando com o substituto da SEFAZ. O repositorio de certificados do usuario nao e tocado.
 /// </summary>
 public sealed class Ambiente : IAsyncLifetime
 {
     public const string Url = "http://127.0.0.1:8765";
     public readonly string Home = Directory.CreateTempSubdirectory("assinador-testes-").FullName;
     public string PastaIcp => Path.Combine(Home, "icp");
+    public string UrlSefaz { get; private set; }
     public readonly HttpClient Http = new(new HttpClientHandler { UseProxy = false }) { BaseAddress = new Uri(Url) };
     public readonly HttpClient Fiscal = new(new HttpClientHandler { UseProxy = false }) { BaseAddress = new Uri("http://localhost:8766") };
     private readonly string _homeOriginal = Environment.GetEnvironmentVariable("HOME");
@@ -48,6 +49,11 @@ public sealed class Ambiente : IAsyncLifetime
             ["http_proxy"] = $"http://127.0.0.1:{portaIcp}",
         });
         await Programas.EsperarHttp(Http, "/api/status", agente);
+
+        var portaSefaz = PortaLivre();
+        UrlSefaz = $"http://127.0.0.1:{portaSefaz}/";
+        var sefaz = Iniciar(Programas.Saida("stubs/Sefaz", "net10.0", "SefazTeste.dll"), $"--porta {portaSefaz}", new());
+        await Programas.EsperarHttp(Http, UrlSefaz, sefaz);
 
         var titular = Path.Combine(PastaIcp, "titular");
         Executar("certmgr", $"-add -c My \"{titular}/titular.cer\"");

@@ -138,6 +138,8 @@ namespace iText.Signatures
             ap.PreClose(reservas);
 
             using var intervalos = new MemoryStream();
+            // Leitura em blocos pequenos: com o buffer grande do CopyTo, o FRangeStream do
+            // iTextSharp devolve mais bytes do que o pedido.
             var faixa = ap.RangeStream;
             var buffer = new byte[8192];
             int lidos;

@@ -37,13 +37,13 @@ public sealed class Ambiente : IAsyncLifetime
         // Os testes emitem certificados extras no mesmo repositorio que o agente le.
         Environment.SetEnvironmentVariable("HOME", Home);
         var portaIcp = PortaLivre();
-        var icp = Iniciar(Programas.Saida("stubs/IcpBrasil", "net10.0", "IcpBrasilTeste.dll"),
+        var icp = Iniciar("dotnet", Programas.Saida("stubs/IcpBrasil", "net10.0", "IcpBrasilTeste.dll"),
             $"--pasta \"{PastaIcp}\" --porta {portaIcp}", new());
         await Programas.EsperarHttp(Http, $"http://127.0.0.1:{portaIcp}/hashsha512.txt", icp);
 
         // Com a pasta de dados inexistente, GetFolderPath devolve "" e o cache iria para o diretorio atual.
         var dados = Directory.CreateDirectory(Path.Combine(Home, "dados")).FullName;
-        var agente = Iniciar(Programas.Saida("src", "net10.0", "Assinador.dll"), "", new()
+        var agente = Iniciar("dotnet", Programas.Saida("src", "net10.0", "Assinador.dll"), "", new()
         {
             ["XDG_DATA_HOME"] = dados,
             ["http_proxy"] = $"http://127.0.0.1:{portaIcp}",
@@ -52,14 +52,13 @@ public sealed class Ambiente : IAsyncLifetime
 
         var portaSefaz = PortaLivre();
         UrlSefaz = $"http://127.0.0.1:{portaSefaz}/";
-        var sefaz = Iniciar(Programas.Saida("stubs/Sefaz", "net10.0", "SefazTeste.dll"), $"--porta {portaSefaz}", new());
+        var sefaz = Iniciar("dotnet", Programas.Saida("stubs/Sefaz", "net10.0", "SefazTeste.dll"), $"--porta {portaSefaz}", new());
         await Programas.EsperarHttp(Http, UrlSefaz, sefaz);
 
         var titular = Path.Combine(PastaIcp, "titular");
         Executar("certmgr", $"-add -c My \"{titular}/titular.cer\"");
         Executar("certmgr", $"-importKey -c -p 1234 My \"{titular}/titular.pfx\"");
-        var fiscal = Programas.Iniciar("mono", $"\"{Programas.Saida("src/Assinador", "net48", "Assinador.exe")}\"", new() { ["HOME"] = Home });
-        _processos.Add(fiscal);
+        var fiscal = Iniciar("mono", Programas.Saida("src/Assinador", "net48", "Assinador.exe"), "", new());
         await Programas.EsperarHttp(Fiscal, "/listar", fiscal);
     }
 
@@ -80,10 +79,10 @@ public sealed class Ambiente : IAsyncLifetime
         return Task.CompletedTask;
     }
 
-    private Process Iniciar(string dll, string argumentos, Dictionary<string, string> ambiente)
+    private Process Iniciar(string executor, string programa, string argumentos, Dictionary<string, string> ambiente)
     {
         ambiente["HOME"] = Home;
-        var p = Programas.Iniciar("dotnet", $"\"{dll}\" {argumentos}", ambiente);
+        var p = Programas.Iniciar(executor, $"\"{programa}\" {argumentos}", ambiente);
         _processos.Add(p);
         return p;
     }

@@ -22,7 +22,7 @@ public class Sefaz
             var pedido = XElement.Parse(mensagem.OuterXml);
             var resposta = mensagem.LocalName switch
             {
-                "consStatServ" or "consStatServCte" or "consStatServMDFe" => Status(pedido, ufCabecalho),
+                "consStatServ" or "consStatServCte" or "consStatServCTe" or "consStatServMDFe" => Status(pedido, ufCabecalho),
                 "enviNFe" or "enviCTe" or "enviMDFe" => Lote(pedido, mensagem),
                 "consReciNFe" or "consReciCTe" or "consReciMDFe" => Recibo(pedido),
                 "CTe" => Sincrono(pedido, mensagem, ufCabecalho),

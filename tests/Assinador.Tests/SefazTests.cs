@@ -69,7 +69,7 @@ public class SefazTests(Ambiente ambiente)
         Assert.Equal("100", Campo(sinc[0], "cStat", "protCTe"));
         var situacao = await Post("/consultarSituacao", "cte", "4.00", Consulta("consSitCTe", "cte", "4.00", "chCTe", c400));
         Assert.Equal(Campo(sinc[0], "nProt"), Campo(situacao[1], "nProt"));
-        Assert.Equal("107", Campo((await Post("/consultarStatusServico", "cte", "4.00", Status("consStatServCte", "cte", "4.00")))[0], "cStat"));
+        Assert.Equal("107", Campo((await Post("/consultarStatusServico", "cte", "4.00", Status("consStatServCTe", "cte", "4.00")))[0], "cStat"));
     }
 
     [Fact]

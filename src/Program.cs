@@ -292,13 +292,15 @@ finally
     mutex.Dispose();
 }
 
+// Só as páginas do próprio agente, do loopback e da ponte (bridge_origin), em HTTP ou HTTPS;
+// o host é comparado inteiro, não pelo começo do texto.
 static bool OrigemPermitida(string origin)
 {
-    if (string.IsNullOrEmpty(origin)) return false;
-    return origin.StartsWith("https://", StringComparison.OrdinalIgnoreCase)
-        || origin.StartsWith("http://127.0.0.1", StringComparison.OrdinalIgnoreCase)
-        || origin.StartsWith("http://localhost", StringComparison.OrdinalIgnoreCase)
-        || origin.StartsWith("http://assinador.jaltedor.example", StringComparison.OrdinalIgnoreCase);
+    if (string.IsNullOrEmpty(origin) || !Uri.TryCreate(origin, UriKind.Absolute, out var uri)) return false;
+    return (uri.Scheme == Uri.UriSchemeHttps || uri.Scheme == Uri.UriSchemeHttp)
+        && (uri.Host == "127.0.0.1"
+            || uri.Host == "localhost"
+            || uri.Host == "assinador.jaltedor.example");
 }
 
 static byte[] Bytes(string s) => System.Text.Encoding.UTF8.GetBytes(s);

@@ -59,6 +59,31 @@ public static class Hierarquia
         store.Add(X509CertificateLoader.LoadPkcs12(pfx, SenhaPfx, X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet));
     }
 
+    /// <summary>
+    /// Certificado TLS de teste de acraiz.icpbrasil.gov.br, gravado em tls/acraiz.pfx na primeira
+    /// vez e posto no CurrentUser\Root do .NET, para que o agente confie no HTTPS deste substituto.
+    /// </summary>
+    public static X509Certificate2 ServidorTls(string pasta)
+    {
+        var arquivo = Path.Combine(pasta, "tls", "acraiz.pfx");
+        if (!File.Exists(arquivo))
+        {
+            using var chave = RSA.Create(2048);
+            var req = new CertificateRequest("CN=acraiz.icpbrasil.gov.br", chave, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+            var nomes = new SubjectAlternativeNameBuilder();
+            nomes.AddDnsName("acraiz.icpbrasil.gov.br");
+            req.CertificateExtensions.Add(nomes.Build());
+            req.CertificateExtensions.Add(new X509EnhancedKeyUsageExtension([new Oid("1.3.6.1.5.5.7.3.1")], false));
+            using var cert = req.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddYears(1));
+            Directory.CreateDirectory(Path.GetDirectoryName(arquivo));
+            File.WriteAllBytes(arquivo, cert.Export(X509ContentType.Pfx));
+            using var raizes = new X509Store(StoreName.Root, StoreLocation.CurrentUser);
+            raizes.Open(OpenFlags.ReadWrite);
+            raizes.Add(X509CertificateLoader.LoadCertificate(cert.RawData));
+        }
+        return X509CertificateLoader.LoadPkcs12FromFile(arquivo, null);
+    }
+
     private static void ExtensoesDeAc(CertificateRequest req, string lcrDoEmissor)
     {
         req.CertificateExtensions.Add(new X509BasicConstraintsExtension(true, false, 0, true));

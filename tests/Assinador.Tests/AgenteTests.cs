@@ -50,13 +50,16 @@ public class AgenteTests(Ambiente ambiente)
     [Fact]
     public async Task PreflightDeOrigemHttpsRecebePermissaoDeRedePrivada()
     {
-        using var ok = await Preflight("https://sistema.exemplo.com.br", privada: true);
-        Assert.Equal("https://sistema.exemplo.com.br", ok.Headers.GetValues("Access-Control-Allow-Origin").Single());
+        using var ok = await Preflight("https://assinador.jaltedor.example", privada: true);
+        Assert.Equal("https://assinador.jaltedor.example", ok.Headers.GetValues("Access-Control-Allow-Origin").Single());
         Assert.Equal("true", ok.Headers.GetValues("Access-Control-Allow-Private-Network").Single());
         Assert.Contains("POST", ok.Headers.GetValues("Access-Control-Allow-Methods").Single());
 
-        using var estranha = await Preflight("http://estranho.exemplo.com", privada: false);
-        Assert.False(estranha.Headers.Contains("Access-Control-Allow-Origin"));
+        foreach (var origem in new[] { "http://estranho.exemplo.com", "https://sistema.exemplo.com.br", "http://127.0.0.1.exemplo.com" })
+        {
+            using var estranha = await Preflight(origem, privada: false);
+            Assert.False(estranha.Headers.Contains("Access-Control-Allow-Origin"), origem);
+        }
     }
 
     [Fact]

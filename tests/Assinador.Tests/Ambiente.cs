@@ -7,7 +7,7 @@ namespace Assinador.Tests;
 /// <summary>
 /// HOME, pasta de dados e pasta de ACs proprias dos testes: o substituto do ITI cria ali a
 /// hierarquia de teste e poe o titular no CurrentUser\My desse HOME; o agente (src/Program.cs)
-/// sobe em http://127.0.0.1:8765 com http_proxy apontando para o substituto. O titular entra
+/// sobe em http://127.0.0.1:8765 com http_proxy e https_proxy apontando para o substituto. O titular entra
 /// tambem no repositorio do Mono (certmgr) e o agente fiscal sobe com mono em
 /// http://localhost:8766, falando com o substituto da SEFAZ. O repositorio de certificados do usuario nao e tocado.
 /// </summary>
@@ -37,8 +37,9 @@ public sealed class Ambiente : IAsyncLifetime
         // Os testes emitem certificados extras no mesmo repositorio que o agente le.
         Environment.SetEnvironmentVariable("HOME", Home);
         var portaIcp = PortaLivre();
+        var portaHttps = PortaLivre();
         var icp = Iniciar("dotnet", Programas.Saida("stubs/IcpBrasil", "net10.0", "IcpBrasilTeste.dll"),
-            $"--pasta \"{PastaIcp}\" --porta {portaIcp}", new());
+            $"--pasta \"{PastaIcp}\" --porta {portaIcp} --porta-https {portaHttps}", new());
         await Programas.EsperarHttp(Http, $"http://127.0.0.1:{portaIcp}/hashsha512.txt", icp);
 
         // Com a pasta de dados inexistente, GetFolderPath devolve "" e o cache iria para o diretorio atual.
@@ -47,6 +48,7 @@ public sealed class Ambiente : IAsyncLifetime
         {
             ["XDG_DATA_HOME"] = dados,
             ["http_proxy"] = $"http://127.0.0.1:{portaIcp}",
+            ["https_proxy"] = $"http://127.0.0.1:{portaHttps}",
         });
         await Programas.EsperarHttp(Http, "/api/status", agente);
 

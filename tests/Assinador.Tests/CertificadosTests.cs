@@ -26,6 +26,16 @@ public class CertificadosTests(Ambiente ambiente)
 
         using var desconhecido = await _http.GetAsync("/api/certificates/" + new string('0', 64));
         Assert.Equal(HttpStatusCode.BadRequest, desconhecido.StatusCode);
+
+        // e-CNPJ: os 14 digitos sao o CNPJ, e nenhum pedaco deles vira CPF.
+        using var ac = AcDeTeste();
+        using var _ = Emitir(ac, "CN=EMPRESA DE TESTE LTDA:12345678000195, O=ICP-Brasil, C=BR",
+            DateTimeOffset.UtcNow.AddHours(-1), DateTimeOffset.UtcNow.AddDays(30), "ac-teste.crl");
+        var idEmpresa = (await _http.GetFromJsonAsync<JsonElement>("/api/certificates")).GetProperty("certificates")
+            .EnumerateArray().Single(c => c.GetProperty("subject").GetString()!.Contains("EMPRESA DE TESTE")).GetProperty("id").GetString();
+        var empresa = await _http.GetFromJsonAsync<JsonElement>($"/api/certificates/{idEmpresa}");
+        Assert.Equal("12345678000195", empresa.GetProperty("cnpj").GetString());
+        Assert.Equal(JsonValueKind.Null, empresa.GetProperty("cpf").ValueKind);
     }
 
     [Fact]
@@ -40,12 +50,13 @@ public class CertificadosTests(Ambiente ambiente)
         Assert.Equal(["ac-teste.crl", "ac-raiz-teste.crl"], fontes.Select(f => f.Split('/').Last()));
     }
 
-    public enum Caso { Revogado, RaizForaDoIti, Vencido }
+    public enum Caso { Revogado, RaizForaDoIti, Vencido, LcrVencida }
 
     [Theory]
     [InlineData(Caso.Revogado, "O certificado está revogado (LCR).")]
     [InlineData(Caso.RaizForaDoIti, "O certificado não encadeia até a AC Raiz da ICP-Brasil.")]
     [InlineData(Caso.Vencido, "O certificado está vencido.")]
+    [InlineData(Caso.LcrVencida, "Não foi possível verificar a revogação (LCR/OCSP) de C=BR,O=ICP-Brasil,CN=TITULAR LcrVencida")]
     public async Task ValidacaoRecusaComOMotivo(Caso caso, string motivo)
     {
         var agora = DateTimeOffset.UtcNow;
@@ -56,8 +67,9 @@ public class CertificadosTests(Ambiente ambiente)
             caso == Caso.Vencido ? agora.AddHours(-1) : agora.AddDays(30), lcr);
         var revogacoes = new CertificateRevocationListBuilder();
         if (caso == Caso.Revogado) revogacoes.AddEntry(cert);
-        File.WriteAllBytes(Path.Combine(ambiente.PastaIcp, lcr),
-            revogacoes.Build(ac, 1, agora.AddDays(30), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1));
+        File.WriteAllBytes(Path.Combine(ambiente.PastaIcp, lcr), caso == Caso.LcrVencida
+            ? revogacoes.Build(ac, 1, agora.AddDays(-1), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1, agora.AddDays(-2))
+            : revogacoes.Build(ac, 1, agora.AddDays(30), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1));
 
         var id = Convert.ToHexString(SHA256.HashData(cert.RawData)).ToLowerInvariant();
         using var resp = await _http.GetAsync($"/api/certificates/{id}/validate");

@@ -39,7 +39,7 @@ namespace Assinador.Agent {
                 await File.WriteAllBytesAsync(pending,arquivo);
                 Process.Start(new ProcessStartInfo{FileName=pending,Arguments="--apply-update",UseShellExecute=false,WorkingDirectory=Installer.InstallDir});
                 Environment.Exit(0);
-            }catch{Interlocked.Exchange(ref _busy,0);}
+            }catch{}finally{Interlocked.Exchange(ref _busy,0);}
         }
 
         public static void SpawnCmdReplace(string origem){

@@ -18,7 +18,7 @@ namespace Assinador.Agent;
 /// Valida certificados contra a cadeia oficial da ICP-Brasil.
 ///
 /// Fonte das ACs: pacote "ACcompactado.zip" publicado pelo ITI, conferido pelo
-/// SHA-512 que o ITI publica ao lado. Só aceitamos certificados que encadeiam até
+/// SHA-512 que o ITI publica ao lado, baixado por HTTPS. Só aceitamos certificados que encadeiam até
 /// a AC Raiz que veio do ITI.
 ///
 /// Revogação: OCSP e LCR são consultados; basta um deles responder.
@@ -27,8 +27,8 @@ public static class IcpBrasilPki
 {
     private const string AcZipHttp =
         "http://acraiz.icpbrasil.gov.br/credenciadas/CertificadosAC-ICP-Brasil/ACcompactado.zip";
-    private const string AcHashHttp =
-        "http://acraiz.icpbrasil.gov.br/credenciadas/CertificadosAC-ICP-Brasil/hashsha512.txt";
+    private const string AcHashHttps =
+        "https://acraiz.icpbrasil.gov.br/credenciadas/CertificadosAC-ICP-Brasil/hashsha512.txt";
 
     private static readonly DerObjectIdentifier OidCaIssuers =
         new("1.3.6.1.5.5.7.48.2");
@@ -201,7 +201,8 @@ public static class IcpBrasilPki
             try
             {
                 var gen = new OcspReqGenerator();
-                gen.AddRequest(new CertificateID(CertificateID.HashSha1, emissor, cert.SerialNumber));
+                var id = new CertificateID(CertificateID.HashSha1, emissor, cert.SerialNumber);
+                gen.AddRequest(id);
                 var req = gen.Generate().GetEncoded();
 
                 using var msg = new HttpRequestMessage(HttpMethod.Post, url);
@@ -222,6 +223,11 @@ public static class IcpBrasilPki
 
                 foreach (var single in basic.Responses)
                 {
+                    // Só vale a resposta deste certificado, ainda dentro da validade.
+                    if (!id.Equals(single.GetCertID())) continue;
+                    if (single.NextUpdate.HasValue &&
+                        single.NextUpdate.Value.ToUniversalTime() < DateTime.UtcNow.AddMinutes(-5))
+                        continue;
                     var st = single.GetCertStatus();
                     if (st is RevokedStatus) return "revogado";
                     if (st == null) return "OCSP " + url;
@@ -248,6 +254,10 @@ public static class IcpBrasilPki
                 {
                     crl = parser.ReadCrl(Baixar(url, TimeSpan.Zero));
                 }
+                // A nova também vencida não prova nada: tenta a próxima URL.
+                if (crl.NextUpdate.HasValue &&
+                    crl.NextUpdate.Value.ToUniversalTime() < DateTime.UtcNow.AddMinutes(-5))
+                    continue;
 
                 crl.Verify(emissor.GetPublicKey());
                 if (crl.IsRevoked(cert)) return "revogado";
@@ -310,9 +320,9 @@ public static class IcpBrasilPki
             Directory.CreateDirectory(pasta);
             var zip = Path.Combine(pasta, "ACcompactado.zip");
 
-            // O ITI publica o SHA-512 do arquivo no mesmo servidor; se divergir,
-            // baixamos o zip de novo. Evita carregar âncoras alteradas em disco.
-            var hashTxt = Baixar(AcHashHttp, TimeSpan.FromHours(12));
+            // O ITI publica o SHA-512 do arquivo no mesmo servidor, lido por HTTPS; se
+            // divergir, baixamos o zip de novo. Evita carregar âncoras alteradas em disco.
+            var hashTxt = Baixar(AcHashHttps, TimeSpan.FromHours(12));
             var esperado = LerHash(Encoding.ASCII.GetString(hashTxt));
             var atualizar = !File.Exists(zip)
                 || !string.Equals(Sha512Hex(File.ReadAllBytes(zip)), esperado, StringComparison.OrdinalIgnoreCase);
@@ -426,7 +436,7 @@ public static class IcpBrasilPki
 
     /// <summary>
     /// Download com cache em disco. O ITI expõe este pacote em HTTP claro;
-    /// o conteúdo é verificado por SHA-512 publicado.
+    /// o conteúdo é verificado pelo SHA-512 publicado, que só vem por HTTPS.
     /// LCR e AIA seguem a mesma premissa — o canal não carrega confiança,
     /// só os bytes que serão verificados depois.
     /// </summary>
@@ -443,7 +453,7 @@ public static class IcpBrasilPki
         {
             dados = Http.GetByteArrayAsync(url).GetAwaiter().GetResult();
         }
-        catch (Exception) when (url.StartsWith("https://", StringComparison.OrdinalIgnoreCase))
+        catch (Exception) when (url.StartsWith("https://", StringComparison.OrdinalIgnoreCase) && url != AcHashHttps)
         {
             // Algumas PKIs só publicam AIA/LCR em HTTP.
             dados = Http.GetByteArrayAsync("http://" + url[8..]).GetAwaiter().GetResult();

@@ -97,6 +97,7 @@ public static class Installer
         var me = Environment.ProcessId;
         foreach (var p in System.Diagnostics.Process.GetProcessesByName("Assinador"))
         {
+            using var processo = p;
             if (p.Id == me) continue;
             try { p.Kill(entireProcessTree: true); p.WaitForExit(8000); } catch { }
         }

@@ -195,16 +195,16 @@ public sealed class StoreBackend
 
     private static string? Cpf(string subject)
     {
-        // First run of 11 digits anywhere in the subject; a 14-digit run also yields its first 11
-        // digits here.
-        var match = Regex.Match(subject, @"(\d{11})");
+        // First run of exactly 11 digits anywhere in the subject; longer runs, such as a 14-digit
+        // CNPJ, are skipped.
+        var match = Regex.Match(subject, @"(?<!\d)(\d{11})(?!\d)");
         return match.Success ? match.Groups[1].Value : null;
     }
 
     private static string? Cnpj(string subject)
     {
-        // First 14-digit run anywhere in the subject, regardless of attribute.
-        var match = Regex.Match(subject, @"(\d{14})");
+        // First run of exactly 14 digits anywhere in the subject, regardless of attribute.
+        var match = Regex.Match(subject, @"(?<!\d)(\d{14})(?!\d)");
         return match.Success ? match.Groups[1].Value : null;
     }
 }

@@ -2,6 +2,8 @@ using Nancy;
 using Nancy.Helpers;
 using Nancy.ModelBinding;
 using System;
+using System.Configuration;
+using System.Linq;
 using System.Windows.Forms;
 using System.Xml;
 
@@ -11,16 +13,19 @@ namespace Assinador
     {
         public AssinadorNancyModule()
         {
+            Before.AddItemToEndOfPipeline((ctx) => {
+                return OrigemPermitida(ctx.Request) == null ? new Response { StatusCode = HttpStatusCode.Forbidden } : null;
+            });
             After.AddItemToEndOfPipeline((ctx) => {
-                ctx.Response.WithHeader("Access-Control-Allow-Origin", "*")
+                ctx.Response.WithHeader("Access-Control-Allow-Origin", OrigemPermitida(ctx.Request) ?? "")
                             .WithHeader("Access-Control-Allow-Methods", "GET, POST, PUT, DELETE, OPTIONS")
                             .WithHeader("Access-Control-Allow-Headers", "Accept, Origin, Content-type, Authorization, X-Requested-With");
                 return;
             });
             Options["/transmitir"] = _ =>
             {
-                return Response.AsJson(this.Request, HttpStatusCode.OK)
-                      .WithHeader("Access-Control-Allow-Origin", "*")
+                return Response.AsJson(new { }, HttpStatusCode.OK)
+                      .WithHeader("Access-Control-Allow-Origin", OrigemPermitida(this.Request) ?? "")
                       .WithHeader("Access-Control-Allow-Methods", "GET, POST, PUT, DELETE, OPTIONS")
                       .WithHeader("Access-Control-Allow-Headers", "Accept, Origin, Content-type, Authorization, X-Requested-With");
 
@@ -258,6 +263,21 @@ namespace Assinador
                     throw e;
                 }
             };
+        }
+
+        /// <summary>
+        /// Origem da pagina que chama, quando permitida: paginas desta maquina (localhost e
+        /// 127.0.0.1) e as listadas em OrigensPermitidas no Assinador.exe.config. Sem Origin (fora
+        /// do navegador) devolve ""; uma origem nao permitida, null.
+        /// </summary>
+        private static string OrigemPermitida(Request request)
+        {
+            string origem = request.Headers["Origin"].FirstOrDefault();
+            if (string.IsNullOrEmpty(origem)) return "";
+            Uri uri;
+            bool local = Uri.TryCreate(origem, UriKind.Absolute, out uri) && (uri.Host == "localhost" || uri.Host == "127.0.0.1");
+            string[] lista = (ConfigurationManager.AppSettings["OrigensPermitidas"] ?? "").Split(new[] { ' ', ',' }, StringSplitOptions.RemoveEmptyEntries);
+            return local || lista.Contains(origem) ? origem : null;
         }
     }
 }

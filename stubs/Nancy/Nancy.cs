@@ -1,4 +1,4 @@
-// Substituto do Nancy 1.x: modulo com rotas Get/Post/Options, pipeline After, respostas JSON
+// Substituto do Nancy 1.x: modulo com rotas Get/Post/Options, pipelines Before e After, respostas JSON
 // (JavaScriptSerializer), Bind<T>() e HttpUtility.ParseQueryString.
 using System;
 using System.Collections.Generic;
@@ -11,6 +11,7 @@ namespace Nancy
     public enum HttpStatusCode
     {
         OK = 200,
+        Forbidden = 403,
         NotFound = 404,
         InternalServerError = 500,
     }
@@ -20,7 +21,15 @@ namespace Nancy
         public string Method { get; set; }
         public string Path { get; set; }
         public string ContentType { get; set; }
+        public RequestHeaders Headers { get; set; } = new RequestHeaders();
         internal string Corpo;
+    }
+
+    public class RequestHeaders
+    {
+        internal readonly NameValueCollection Valores = new NameValueCollection(StringComparer.OrdinalIgnoreCase);
+
+        public IEnumerable<string> this[string name] => Valores.GetValues(name) ?? new string[0];
     }
 
     public class Response
@@ -63,6 +72,13 @@ namespace Nancy
         public void AddItemToEndOfPipeline(Action<NancyContext> item) => Itens.Add(item);
     }
 
+    public class BeforePipeline
+    {
+        internal readonly List<Func<NancyContext, Response>> Itens = new List<Func<NancyContext, Response>>();
+
+        public void AddItemToEndOfPipeline(Func<NancyContext, Response> item) => Itens.Add(item);
+    }
+
     public class RouteBuilder
     {
         internal readonly Dictionary<string, Func<dynamic, dynamic>> Rotas =
@@ -79,6 +95,7 @@ namespace Nancy
         public RouteBuilder Get { get; } = new RouteBuilder();
         public RouteBuilder Post { get; } = new RouteBuilder();
         public RouteBuilder Options { get; } = new RouteBuilder();
+        public BeforePipeline Before { get; } = new BeforePipeline();
         public AfterPipeline After { get; } = new AfterPipeline();
         public ResponseFormatter Response { get; } = new ResponseFormatter();
         public NancyContext Context { get; internal set; }

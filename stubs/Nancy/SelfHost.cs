@@ -66,6 +66,7 @@ namespace Nancy.Hosting.Self
                     ContentType = http.Request.ContentType,
                     Corpo = corpo,
                 };
+                request.Headers.Valores.Add(http.Request.Headers);
                 resposta = Executar(request);
             }
             catch (Exception)
@@ -95,7 +96,9 @@ namespace Nancy.Hosting.Self
 
                 var contexto = new NancyContext { Request = request };
                 modulo.Context = contexto;
-                contexto.Response = (Response)rota(null);
+                // Um item do Before que devolve resposta dispensa a rota; o After roda igual.
+                contexto.Response = modulo.Before.Itens.Select(item => item(contexto)).FirstOrDefault(r => r != null)
+                    ?? (Response)rota(null);
                 foreach (var item in modulo.After.Itens) item(contexto);
                 return contexto.Response;
             }

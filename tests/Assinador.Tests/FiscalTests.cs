@@ -59,13 +59,23 @@ public class FiscalTests(Ambiente ambiente)
     }
 
     [Fact]
-    public async Task OptionsDeTransmitirRespondeComCors()
+    public async Task OptionsDeTransmitirRespondeComCorsSoParaOrigemPermitida()
     {
-        using var r = await _fiscal.SendAsync(new HttpRequestMessage(HttpMethod.Options, "/transmitir"));
+        using var pedido = new HttpRequestMessage(HttpMethod.Options, "/transmitir") { Headers = { { "Origin", "http://localhost:3000" } } };
+        using var r = await _fiscal.SendAsync(pedido);
         r.EnsureSuccessStatusCode();
-        Assert.Equal("*", r.Headers.GetValues("Access-Control-Allow-Origin").Single());
+        Assert.Equal("http://localhost:3000", r.Headers.GetValues("Access-Control-Allow-Origin").Single());
         Assert.Contains("POST", r.Headers.GetValues("Access-Control-Allow-Methods").Single());
         Assert.Contains("Content-type", r.Headers.GetValues("Access-Control-Allow-Headers").Single());
+
+        // Pagina de outro site: nem o formulario simples chega a assinar.
+        using var estranho = new HttpRequestMessage(HttpMethod.Post, "/assinar")
+        {
+            Headers = { { "Origin", "https://estranho.exemplo.com" } },
+            Content = new FormUrlEncodedContent(new Dictionary<string, string> { ["idCertificado"] = "0", ["tipo"] = "nfe", ["xml"] = Lote("enviNFe", "NFe", "infNFe", ChaveNFe) }),
+        };
+        using var recusa = await _fiscal.SendAsync(estranho);
+        Assert.Equal(System.Net.HttpStatusCode.Forbidden, recusa.StatusCode);
     }
 
     public async Task<string[]> Post(string rota, string tipo, string versao, string xml, string tipoEmissao = "1", string url = "")

@@ -225,9 +225,7 @@ public static class IcpBrasilPki
                 {
                     // Só vale a resposta deste certificado, ainda dentro da validade.
                     if (!id.Equals(single.GetCertID())) continue;
-                    if (single.NextUpdate.HasValue &&
-                        single.NextUpdate.Value.ToUniversalTime() < DateTime.UtcNow.AddMinutes(-5))
-                        continue;
+                    if (Vencida(single.NextUpdate)) continue;
                     var st = single.GetCertStatus();
                     if (st is RevokedStatus) return "revogado";
                     if (st == null) return "OCSP " + url;
@@ -249,15 +247,12 @@ public static class IcpBrasilPki
                 if (crl == null) continue;
 
                 // LCR em cache já vencida: baixa uma nova, sem cache.
-                if (crl.NextUpdate.HasValue &&
-                    crl.NextUpdate.Value.ToUniversalTime() < DateTime.UtcNow.AddMinutes(-5))
+                if (Vencida(crl.NextUpdate))
                 {
                     crl = parser.ReadCrl(Baixar(url, TimeSpan.Zero));
                 }
                 // A nova também vencida não prova nada: tenta a próxima URL.
-                if (crl.NextUpdate.HasValue &&
-                    crl.NextUpdate.Value.ToUniversalTime() < DateTime.UtcNow.AddMinutes(-5))
-                    continue;
+                if (Vencida(crl.NextUpdate)) continue;
 
                 crl.Verify(emissor.GetPublicKey());
                 if (crl.IsRevoked(cert)) return "revogado";
@@ -461,6 +456,10 @@ public static class IcpBrasilPki
         File.WriteAllBytes(path, dados);
         return dados;
     }
+
+    /// <summary>Próxima atualização (LCR ou OCSP) já passada, com 5 minutos de tolerância.</summary>
+    private static bool Vencida(DateTime? proxima) =>
+        proxima.HasValue && proxima.Value.ToUniversalTime() < DateTime.UtcNow.AddMinutes(-5);
 
     private static bool EmissorConhecido(X509Certificate2 cert)
     {

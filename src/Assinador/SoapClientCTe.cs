@@ -22,7 +22,7 @@ namespace Assinador{
          // Sets a process-wide value, so every later HTTPS connection in the process, including
          // NF-e and MDF-e calls, uses only TLS 1.2 once a CT-e client has been built. The MDF-e
          // and NF-e constructors do not set it themselves.
-         ServicePointManager.SecurityProtocol = ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls12;
+         ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls12;
       }
 
       /// <summary>
@@ -37,8 +37,8 @@ namespace Assinador{
          // Each call adds one more handler to a static delegate, so the handlers pile up for the
          // life of the process. Each one accepts a server certificate only when there are no
          // policy errors.
-         ServicePointManager.ServerCertificateValidationCallback += (e, s, @as, by) => {
-            return by == SslPolicyErrors.None;
+         ServicePointManager.ServerCertificateValidationCallback += (remetente, certificadoServidor, cadeia, erros) => {
+            return erros == SslPolicyErrors.None;
          };
 
          Albetor.Cte.Recepcao.CTeCabecMsg cabecalho = new Albetor.Cte.Recepcao.CTeCabecMsg();
@@ -59,8 +59,8 @@ namespace Assinador{
          X509Certificate2 certificado = albetorAD.Certificado(dadosXml.idCertificado);
          recepcao.ClientCertificates.Add(certificado);
 
-         ServicePointManager.ServerCertificateValidationCallback += (e, s, @as, by) => {
-            return by == SslPolicyErrors.None;
+         ServicePointManager.ServerCertificateValidationCallback += (remetente, certificadoServidor, cadeia, erros) => {
+            return erros == SslPolicyErrors.None;
          };
 
          Albetor.Cte.RetRecepcao.CTeCabecMsg cabecalho = new Albetor.Cte.RetRecepcao.CTeCabecMsg();
@@ -80,8 +80,8 @@ namespace Assinador{
          X509Certificate2 certificado = albetorAD.Certificado(dadosXml.idCertificado);
          recepcao.ClientCertificates.Add(certificado);
 
-         ServicePointManager.ServerCertificateValidationCallback += (e, s, @as, by) => {
-            return by == SslPolicyErrors.None;
+         ServicePointManager.ServerCertificateValidationCallback += (remetente, certificadoServidor, cadeia, erros) => {
+            return erros == SslPolicyErrors.None;
          };
 
          Albetor.Cte.Consulta.CTeCabecMsg cabecalho = new Albetor.Cte.Consulta.CTeCabecMsg();
@@ -98,8 +98,8 @@ namespace Assinador{
          X509Certificate2 certificado = albetorAD.Certificado(dadosXml.idCertificado);
          recepcao.ClientCertificates.Add(certificado);
 
-         ServicePointManager.ServerCertificateValidationCallback += (e, s, @as, by) => {
-            return by == SslPolicyErrors.None;
+         ServicePointManager.ServerCertificateValidationCallback += (remetente, certificadoServidor, cadeia, erros) => {
+            return erros == SslPolicyErrors.None;
          };
 
          Albetor.Cte.CteRecepcaoEvento.cteCabecMsg cabecalho = new Albetor.Cte.CteRecepcaoEvento.cteCabecMsg();
@@ -119,8 +119,8 @@ namespace Assinador{
          X509Certificate2 certificado = albetorAD.Certificado(dadosXml.idCertificado);
          recepcao.ClientCertificates.Add(certificado);
 
-         ServicePointManager.ServerCertificateValidationCallback += (e, s, @as, by) => {
-            return by == SslPolicyErrors.None;
+         ServicePointManager.ServerCertificateValidationCallback += (remetente, certificadoServidor, cadeia, erros) => {
+            return erros == SslPolicyErrors.None;
          };
 
          Albetor.Cte.Inutilizacao.CTeCabecMsg cabecalho = new Albetor.Cte.Inutilizacao.CTeCabecMsg();
@@ -140,8 +140,8 @@ namespace Assinador{
          X509Certificate2 certificado = albetorAD.Certificado(dadosXml.idCertificado);
          recepcao.ClientCertificates.Add(certificado);
 
-         ServicePointManager.ServerCertificateValidationCallback += (e, s, @as, by) => {
-            return by == SslPolicyErrors.None;
+         ServicePointManager.ServerCertificateValidationCallback += (remetente, certificadoServidor, cadeia, erros) => {
+            return erros == SslPolicyErrors.None;
          };
 
          Albetor.Cte.StatusServico.CTeCabecMsg cabecalho = new Albetor.Cte.StatusServico.CTeCabecMsg();

@@ -25,8 +25,8 @@ namespace Assinador{
          X509Certificate2 certificado = albetorAD.Certificado(dadosXml.idCertificado);
          recepcao.ClientCertificates.Add(certificado);
 
-         ServicePointManager.ServerCertificateValidationCallback += (e, s, @as, by) => {
-            return by == SslPolicyErrors.None;
+         ServicePointManager.ServerCertificateValidationCallback += (remetente, certificadoServidor, cadeia, erros) => {
+            return erros == SslPolicyErrors.None;
          };
 
          Albetor.SoapClient.MDFe.Recepcao.mdfeCabecMsg cabecalho = new Albetor.SoapClient.MDFe.Recepcao.mdfeCabecMsg();
@@ -45,8 +45,8 @@ namespace Assinador{
          X509Certificate2 certificado = albetorAD.Certificado(dadosXml.idCertificado);
          recepcao.ClientCertificates.Add(certificado);
 
-         ServicePointManager.ServerCertificateValidationCallback += (e, s, @as, by) => {
-            return by == SslPolicyErrors.None;
+         ServicePointManager.ServerCertificateValidationCallback += (remetente, certificadoServidor, cadeia, erros) => {
+            return erros == SslPolicyErrors.None;
          };
 
          Albetor.SoapClient.MDFe.RetRecepacao.mdfeCabecMsg cabecalho = new Albetor.SoapClient.MDFe.RetRecepacao.mdfeCabecMsg();
@@ -64,8 +64,8 @@ namespace Assinador{
          X509Certificate2 certificado = albetorAD.Certificado(dadosXml.idCertificado);
          recepcao.ClientCertificates.Add(certificado);
 
-         ServicePointManager.ServerCertificateValidationCallback += (e, s, @as, by) => {
-            return by == SslPolicyErrors.None;
+         ServicePointManager.ServerCertificateValidationCallback += (remetente, certificadoServidor, cadeia, erros) => {
+            return erros == SslPolicyErrors.None;
          };
 
          Albetor.SoapClient.MDFe.Consulta.mdfeCabecMsg cabecalho = new Albetor.SoapClient.MDFe.Consulta.mdfeCabecMsg();
@@ -87,8 +87,8 @@ namespace Assinador{
          X509Certificate2 certificado = albetorAD.Certificado(dadosXml.idCertificado);
          recepcao.ClientCertificates.Add(certificado);
 
-         ServicePointManager.ServerCertificateValidationCallback += (e, s, @as, by) => {
-            return by == SslPolicyErrors.None;
+         ServicePointManager.ServerCertificateValidationCallback += (remetente, certificadoServidor, cadeia, erros) => {
+            return erros == SslPolicyErrors.None;
          };
 
          Albetor.SoapClient.MDFe.RecepcaoEvento.mdfeCabecMsg cabecalho = new Albetor.SoapClient.MDFe.RecepcaoEvento.mdfeCabecMsg();
@@ -110,8 +110,8 @@ namespace Assinador{
          X509Certificate2 certificado = albetorAD.Certificado(dadosXml.idCertificado);
          recepcao.ClientCertificates.Add(certificado);
 
-         ServicePointManager.ServerCertificateValidationCallback += (e, s, @as, by) => {
-            return by == SslPolicyErrors.None;
+         ServicePointManager.ServerCertificateValidationCallback += (remetente, certificadoServidor, cadeia, erros) => {
+            return erros == SslPolicyErrors.None;
          };
 
          Albetor.SoapClient.MDFe.ConsNaoEnc.mdfeCabecMsg cabecalho = new Albetor.SoapClient.MDFe.ConsNaoEnc.mdfeCabecMsg();
@@ -132,8 +132,8 @@ namespace Assinador{
          X509Certificate2 certificado = albetorAD.Certificado(dadosXml.idCertificado);
          recepcao.ClientCertificates.Add(certificado);
 
-         ServicePointManager.ServerCertificateValidationCallback += (e, s, @as, by) => {
-            return by == SslPolicyErrors.None;
+         ServicePointManager.ServerCertificateValidationCallback += (remetente, certificadoServidor, cadeia, erros) => {
+            return erros == SslPolicyErrors.None;
          };
 
          Albetor.SoapClient.MDFe.StatusServico.mdfeCabecMsg cabecalho = new Albetor.SoapClient.MDFe.StatusServico.mdfeCabecMsg();

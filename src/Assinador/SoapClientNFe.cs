@@ -25,8 +25,8 @@ namespace Assinador{
             X509Certificate2 certificado = albetorAD.Certificado(dadosXml.idCertificado);
             recepcao.ClientCertificates.Add(certificado);
 
-            ServicePointManager.ServerCertificateValidationCallback += (e, s, @as, by) => {
-                return by == SslPolicyErrors.None;
+            ServicePointManager.ServerCertificateValidationCallback += (remetente, certificadoServidor, cadeia, erros) => {
+                return erros == SslPolicyErrors.None;
             };
 
             Albetor.Autoriza.nfeCabecMsg cabecalho = new Albetor.Autoriza.nfeCabecMsg();
@@ -48,8 +48,8 @@ namespace Assinador{
             X509Certificate2 certificado = albetorAD.Certificado(dadosXml.idCertificado);
             recepcao.ClientCertificates.Add(certificado);
 
-            ServicePointManager.ServerCertificateValidationCallback += (e, s, @as, by) => {
-                return by == SslPolicyErrors.None;
+            ServicePointManager.ServerCertificateValidationCallback += (remetente, certificadoServidor, cadeia, erros) => {
+                return erros == SslPolicyErrors.None;
             };
 
             Albetor.RetAutoriza.nfeCabecMsg cabecalho = new Albetor.RetAutoriza.nfeCabecMsg();
@@ -71,8 +71,8 @@ namespace Assinador{
             X509Certificate2 certificado = albetorAD.Certificado(dadosXml.idCertificado);
             recepcao.ClientCertificates.Add(certificado);
 
-            ServicePointManager.ServerCertificateValidationCallback += (e, s, @as, by) => {
-                return by == SslPolicyErrors.None;
+            ServicePointManager.ServerCertificateValidationCallback += (remetente, certificadoServidor, cadeia, erros) => {
+                return erros == SslPolicyErrors.None;
             };
 
             Albetor.Inutilizacao.nfeCabecMsg cabecalho = new Albetor.Inutilizacao.nfeCabecMsg();
@@ -93,8 +93,8 @@ namespace Assinador{
             X509Certificate2 certificado = albetorAD.Certificado(dadosXml.idCertificado);
             recepcao.ClientCertificates.Add(certificado);
 
-            ServicePointManager.ServerCertificateValidationCallback += (e, s, @as, by) => {
-                return by == SslPolicyErrors.None;
+            ServicePointManager.ServerCertificateValidationCallback += (remetente, certificadoServidor, cadeia, erros) => {
+                return erros == SslPolicyErrors.None;
             };
 
             Albetor.RecepcaoEvento.nfeCabecMsg cabecalho = new Albetor.RecepcaoEvento.nfeCabecMsg();
@@ -116,8 +116,8 @@ namespace Assinador{
             X509Certificate2 certificado = albetorAD.Certificado(dadosXml.idCertificado);
             recepcao.ClientCertificates.Add(certificado);
 
-            ServicePointManager.ServerCertificateValidationCallback += (e, s, @as, by) => {
-                return by == SslPolicyErrors.None;
+            ServicePointManager.ServerCertificateValidationCallback += (remetente, certificadoServidor, cadeia, erros) => {
+                return erros == SslPolicyErrors.None;
             };
 
             Albetor.Consulta.nfeCabecMsg cabecalho = new Albetor.Consulta.nfeCabecMsg();
@@ -134,8 +134,8 @@ namespace Assinador{
             X509Certificate2 certificado = albetorAD.Certificado(dadosXml.idCertificado);
             recepcao.ClientCertificates.Add(certificado);
 
-            ServicePointManager.ServerCertificateValidationCallback += (e, s, @as, by) => {
-                return by == SslPolicyErrors.None;
+            ServicePointManager.ServerCertificateValidationCallback += (remetente, certificadoServidor, cadeia, erros) => {
+                return erros == SslPolicyErrors.None;
             };
 
             Albetor.Status.nfeCabecMsg cabecalho = new Albetor.Status.nfeCabecMsg();
@@ -158,8 +158,8 @@ namespace Assinador{
             X509Certificate2 certificado = albetorAD.Certificado(dadosXml.idCertificado);
             recepcao.ClientCertificates.Add(certificado);
 
-            ServicePointManager.ServerCertificateValidationCallback += (e, s, @as, by) => {
-                return by == SslPolicyErrors.None;
+            ServicePointManager.ServerCertificateValidationCallback += (remetente, certificadoServidor, cadeia, erros) => {
+                return erros == SslPolicyErrors.None;
             };
 
             Albetor.RegistroSaida.nfeCabecMsg cabecalho = new Albetor.RegistroSaida.nfeCabecMsg();
@@ -179,8 +179,8 @@ namespace Assinador{
             X509Certificate2 certificado = albetorAD.Certificado(dadosXml.idCertificado);
             recepcao.ClientCertificates.Add(certificado);
 
-            ServicePointManager.ServerCertificateValidationCallback += (e, s, @as, by) => {
-                return by == SslPolicyErrors.None;
+            ServicePointManager.ServerCertificateValidationCallback += (remetente, certificadoServidor, cadeia, erros) => {
+                return erros == SslPolicyErrors.None;
             };
 
             Albetor.CancRegSaida.nfeCabecMsg cabecalho = new Albetor.CancRegSaida.nfeCabecMsg();

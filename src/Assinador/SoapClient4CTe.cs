@@ -37,16 +37,16 @@ namespace Assinador
             AlbetorAD ad = new AlbetorAD();
             X509Certificate2 cert = ad.Certificado(dadosXml.idCertificado);
             consulta.ClientCertificates.Add(cert);
-            return consulta.cteConsultaCT((XmlNode)xdados.Clone()).OuterXml;
+            return consulta.cteConsultaCT(xdados.Clone()).OuterXml;
         }
 
         public override string registrarEvento()
         {
-            CTeRecepcaoEventoV4 recepcaoCancelamento = new CTeRecepcaoEventoV4(dadosXml.urlWsdl);
+            CTeRecepcaoEventoV4 recepcaoEvento = new CTeRecepcaoEventoV4(dadosXml.urlWsdl);
             AlbetorAD ad = new AlbetorAD();
             X509Certificate2 cert = ad.Certificado(dadosXml.idCertificado);
-            recepcaoCancelamento.ClientCertificates.Add(cert);
-            return recepcaoCancelamento.cteRecepcaoEvento((XmlNode)xdados.Clone()).OuterXml;
+            recepcaoEvento.ClientCertificates.Add(cert);
+            return recepcaoEvento.cteRecepcaoEvento(xdados.Clone()).OuterXml;
         }
 
         public override string consultarStatusServico()
@@ -55,7 +55,7 @@ namespace Assinador
             AlbetorAD ad = new AlbetorAD();
             X509Certificate2 cert = ad.Certificado(dadosXml.idCertificado);
             soap.ClientCertificates.Add(cert);
-            return soap.cteStatusServicoCT((XmlNode)xdados.Clone()).OuterXml;
+            return soap.cteStatusServicoCT(xdados.Clone()).OuterXml;
         }
     }
 }

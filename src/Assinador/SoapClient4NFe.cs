@@ -25,11 +25,11 @@ namespace Assinador
 
         public static AbstracSoapClient CreateInstance(DadosXml dados)
         {
-            XmlDocument d = new XmlDocument() { PreserveWhitespace = false };
-            d.LoadXml(dados.xml);
+            XmlDocument documento = new XmlDocument() { PreserveWhitespace = false };
+            documento.LoadXml(dados.xml);
 
-            int a = Convert.ToInt32(dados.tipoEmissao);
-            int b = Convert.ToInt32(dados.codigoFiscal);
+            int tipoEmissao = Convert.ToInt32(dados.tipoEmissao);
+            int codigoFiscal = Convert.ToInt32(dados.codigoFiscal);
 
             return new SoapClient4NFe(dados);
         }
@@ -38,11 +38,11 @@ namespace Assinador
             : base()
         {
             this.lerDados(dados);
-            AlbetorAD reader = new AlbetorAD();
+            AlbetorAD ad = new AlbetorAD();
             // The certificate is loaded once per instance, and every operation attaches it to a
             // new proxy. A certificate problem therefore surfaces on the first call, not at send
             // time.
-            this.certificate = reader.Certificado(dadosXml.idCertificado);
+            this.certificate = ad.Certificado(dadosXml.idCertificado);
             // This sets the TLS protocol for the whole process, not just this client, and it is
             // reset on every construction. It replaces any other protocols chosen elsewhere in the
             // process.
@@ -58,11 +58,7 @@ namespace Assinador
 
             // Item(0) returns null when the document has no enviNFe element. The null then goes to
             // the service call, so the failure shows up in the proxy or on the server, not here.
-            var r = autorizacao.nfeAutorizacaoLote((XmlElement)xdados.GetElementsByTagName("enviNFe").Item(0));
-
-            string xml = r.OuterXml;
-
-            return xml;
+            return autorizacao.nfeAutorizacaoLote(xdados.GetElementsByTagName("enviNFe").Item(0)).OuterXml;
         }
 
         public override string consultar()
@@ -70,11 +66,7 @@ namespace Assinador
             NFeRetAutorizacao4 autorizacao = new NFeRetAutorizacao4(dadosXml.urlWsdl);
             autorizacao.ClientCertificates.Add(certificate);
 
-            var r = autorizacao.nfeRetAutorizacaoLote((XmlElement)xdados.GetElementsByTagName("consReciNFe").Item(0));
-
-            string xml = r.OuterXml;
-
-            return xml;
+            return autorizacao.nfeRetAutorizacaoLote(xdados.GetElementsByTagName("consReciNFe").Item(0)).OuterXml;
         }
 
         public override string inutilizar()
@@ -83,11 +75,7 @@ namespace Assinador
             inutilizacao.ClientCertificates.Add(this.certificate);
           
             var inutNFe = xdados.Clone();
-            var r = inutilizacao.nfeInutilizacaoNF(inutNFe);
-
-            string xml = r.OuterXml;
-            
-            return xml;
+            return inutilizacao.nfeInutilizacaoNF(inutNFe).OuterXml;
         }
 
         public override string registrarEvento()
@@ -96,11 +84,7 @@ namespace Assinador
             recepcaoEvento.ClientCertificates.Add(certificate);
 
             var envEvento = xdados.Clone();
-            var r = recepcaoEvento.nfeRecepcaoEvento(envEvento);
-
-            string xml = r.OuterXml;
-
-            return xml;
+            return recepcaoEvento.nfeRecepcaoEvento(envEvento).OuterXml;
         }
 
         public override string consultarSituacao()
@@ -109,10 +93,7 @@ namespace Assinador
             consultaProtocolo.ClientCertificates.Add(certificate);
 
             var consSitNFe = xdados.Clone();
-            var r = consultaProtocolo.nfeConsultaNF(consSitNFe);
-            string xml = r.OuterXml;
-
-            return xml;
+            return consultaProtocolo.nfeConsultaNF(consSitNFe).OuterXml;
         }
 
         public override string consultarStatusServico()
@@ -121,12 +102,8 @@ namespace Assinador
             statusServico.ClientCertificates.Add(certificate);
 
             // As in the batch send, a missing consStatServ element gives null.
-            var statServ = (XmlElement)xdados.GetElementsByTagName("consStatServ").Item(0);
-            var r = statusServico.nfeStatusServicoNF(statServ);
-
-            string xml = r.OuterXml;
-
-            return xml;
+            var statServ = xdados.GetElementsByTagName("consStatServ").Item(0);
+            return statusServico.nfeStatusServicoNF(statServ).OuterXml;
         }
 
 

@@ -20,7 +20,6 @@ namespace Assinador
                 ctx.Response.WithHeader("Access-Control-Allow-Origin", OrigemPermitida(ctx.Request) ?? "")
                             .WithHeader("Access-Control-Allow-Methods", "GET, POST, PUT, DELETE, OPTIONS")
                             .WithHeader("Access-Control-Allow-Headers", "Accept, Origin, Content-type, Authorization, X-Requested-With");
-                return;
             });
             Options["/transmitir"] = _ =>
             {
@@ -61,8 +60,8 @@ namespace Assinador
                             string stringUrl = xdados.GetElementsByTagName("qrCod" + nomeDocumentoFiscal).Item(0).InnerText;
                             Uri url = new Uri(stringUrl);
 
-                            var uri = HttpUtility.ParseQueryString(url.Query);
-                            var chave = uri.Get("ch" + nomeDocumentoFiscal);
+                            var parametros = HttpUtility.ParseQueryString(url.Query);
+                            var chave = parametros.Get("ch" + nomeDocumentoFiscal);
                             stringUrl = stringUrl + "&sign=" + ad.AssinarString(chave, dados.idCertificado);
                             xdados.GetElementsByTagName("qrCod" + nomeDocumentoFiscal).Item(0).InnerText = stringUrl;
                         }

@@ -34,13 +34,13 @@ builder.Services.Configure<Microsoft.AspNetCore.Http.Features.FormOptions>(o => 
 builder.WebHost.ConfigureKestrel(o =>
 {
     o.Limits.MaxRequestBodySize = 20_000_000;
-    o.ListenLocalhost(8765);
+    o.ListenLocalhost(Installer.Port);
 });
 builder.Services.AddEndpointsApiExplorer();
 builder.Services.AddSwaggerGen(o => o.SwaggerDoc("v1", new Microsoft.OpenApi.Models.OpenApiInfo
 {
-    Title = "Assinador Jaltedor",
-    Version = "3.5",
+    Title = Installer.AppName,
+    Version = Installer.Version,
     Description = "API do componente local Jaltedor em http://127.0.0.1:8765. " +
         "Paginas HTTPS falam com o loopback (nao use localhost). Validacao PKIX contra " +
         "as ACs do ITI, AIA, LCR e OCSP. Sem carimbo de tempo.",
@@ -59,7 +59,7 @@ var app = builder.Build();
 app.UseSwagger();
 app.UseSwaggerUI(c =>
 {
-    c.SwaggerEndpoint("/swagger/v1/swagger.json", "Assinador Jaltedor 3.5");
+    c.SwaggerEndpoint("/swagger/v1/swagger.json", $"{Installer.AppName} {Installer.Version}");
     c.RoutePrefix = "swagger";
 });
 // Chrome pede preflight de rede privada ao publico apontar para loopback.
@@ -101,10 +101,10 @@ app.MapGet("/api/status", () =>
     return Results.Json(new
     {
         agent = "acesso-a3",
-        version = "3.5",
+        version = Installer.Version,
         protocol = "3.0",
         bridge_origin = "http://assinador.jaltedor.example/assinar.html",
-        local_origin = $"http://127.0.0.1:{8765}",
+        local_origin = $"http://127.0.0.1:{Installer.Port}",
         provider = new
         {
             type = "windows-cng",
@@ -272,7 +272,7 @@ app.MapPost("/api/verify", (VerifyReq body) =>
 app.MapPost("/api/update", () =>
 {
     _ = Task.Run(() => AutoUpdate.CheckAndApply());
-    return Results.Json(new { queued = true, version = "3.5" });
+    return Results.Json(new { queued = true, version = Installer.Version });
 });
 
 // Aquece a validação ICP-Brasil em segundo plano.

@@ -31,7 +31,7 @@ namespace Assinador.Agent {
         public static async Task CheckAndApply(){
             if(Interlocked.Exchange(ref _busy,1)==1)return;
             try{
-                var versao=await VersaoRemota();if(versao==null||Compare(versao,"3.5")<=0)return;
+                var versao=await VersaoRemota();if(versao==null||Compare(versao,Installer.Version)<=0)return;
                 var pending=Path.Combine(Installer.InstallDir,"Assinador.exe.new");
                 Directory.CreateDirectory(Installer.InstallDir);
                 var arquivo=await Http.GetByteArrayAsync("https://updates.example/download/Assinador.exe");

@@ -274,7 +274,7 @@ public static class IcpBrasilPki
         X509Certificate end, List<X509Certificate> acs)
     {
         var extras = new List<X509Certificate>();
-        var dominio = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+        var visitadas = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
         var atual = end;
         for (var prof = 0; prof < 10; prof++)
         {
@@ -287,7 +287,7 @@ public static class IcpBrasilPki
             var encontrou = false;
             foreach (var url in UrlsAia(atual, OidCaIssuers))
             {
-                if (!dominio.Add(url)) continue; // evita loop
+                if (!visitadas.Add(url)) continue; // evita loop
                 try
                 {
                     foreach (var c in ParseCerts(Baixar(url, TimeSpan.FromDays(1))))
@@ -369,9 +369,9 @@ public static class IcpBrasilPki
         {
             var cc = new X509Certificate2Collection();
             cc.Import(raw);
-            foreach (var n2 in cc)
+            foreach (var x509 in cc)
             {
-                var c = parser.ReadCertificate(n2.RawData);
+                var c = parser.ReadCertificate(x509.RawData);
                 if (c != null) lista.Add(c);
             }
         }

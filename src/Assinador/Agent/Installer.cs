@@ -118,8 +118,8 @@ public static class Installer
         using var baseKey = Registry.CurrentUser.CreateSubKey(@"Software\Classes\" + Protocol);
         baseKey.SetValue("", "URL:" + AppName);
         baseKey.SetValue("URL Protocol", "");
-        using var kIcon = baseKey.CreateSubKey(@"shell\open\command");
-        kIcon.SetValue("", "\"" + exe + "\" \"%1\"");
+        using var commandKey = baseKey.CreateSubKey(@"shell\open\command");
+        commandKey.SetValue("", "\"" + exe + "\" \"%1\"");
     }
 
     public static void RegisterStartup(string exe)
